@@ -1,0 +1,10 @@
+/*
+ * Names two language choices: Chinese and English.
+ */
+namespace MagicBeanDirectedGrowth;
+
+internal enum Lang
+{
+    Chinese,
+    English
+}
