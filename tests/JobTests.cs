@@ -128,6 +128,16 @@ public class JobTests : HostTest
     }
 
     [Fact]
+    public void WithoutConsumeBeanTheThrownBeanStaysInHand()
+    {
+        Host.Run("set General ConsumeBean false");
+        Aim();
+        Host.Run("throw");
+        Assert.Single(Host.Vines());
+        Assert.True(Host.Character.data.currentItem == Host.Bean);
+    }
+
+    [Fact]
     public void TheHudDrawsWhatItsFlagsAllow()
     {
         Aim();

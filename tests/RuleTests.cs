@@ -9,19 +9,21 @@ public class RuleTests : HostTest
     [Fact]
     public void L10nTrimsIgnoresCaseTakesAliasesAndDetectsTheRest()
     {
+        // Each alias is tried against the other language's system, so only the alias can pick it.
+        Application.systemLanguage = SystemLanguage.ChineseTraditional;
         L10n.Init(" EN ");
         Assert.True(L10n.IsEnglish);
-        L10n.Init("中文");
-        Assert.False(L10n.IsEnglish);
         L10n.Init("英文");
         Assert.True(L10n.IsEnglish);
+        L10n.Init("klingon");
+        Assert.Equal("正常", L10n.T("正常", "OK"));
+        Application.systemLanguage = SystemLanguage.English;
+        L10n.Init("中文");
+        Assert.False(L10n.IsEnglish);
         L10n.Init("Zh");
         Assert.False(L10n.IsEnglish);
-        L10n.Init("klingon");
-        Assert.True(L10n.IsEnglish);
-        Application.systemLanguage = SystemLanguage.ChineseTraditional;
         L10n.Init("Auto");
-        Assert.Equal("正常", L10n.T("正常", "OK"));
+        Assert.True(L10n.IsEnglish);
     }
 
     [Fact]
