@@ -439,7 +439,6 @@ namespace UnityEngine
             pixels = new Color[width * height];
         }
         public void SetPixel(int x, int y, Color color) => pixels[y * width + x] = color;
-        public Color GetPixel(int x, int y) => pixels[y * width + x];
         /// <summary>Nothing to upload: the stand-in has no GPU.</summary>
         public void Apply() { }
     }
