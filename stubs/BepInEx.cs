@@ -157,13 +157,13 @@ namespace BepInEx.Configuration
 
         public ConfigEntryBase this[string section, string key] => entries.First(e => e.Section == section && e.Key == key);
 
-        /// <summary>Creates the entry, takes its value from the file where the file has one, and saves.</summary>
+        /// <summary>Creates the entry, takes its value from the file where the file has one (its setter saves), and saves.</summary>
         public ConfigEntry<T> Bind<T>(string section, string key, T defaultValue, ConfigDescription configDescription)
         {
             var entry = new ConfigEntry<T>(this, section, key, defaultValue, configDescription);
             entries.Add(entry);
             if (unbound.Remove((section, key), out string text)) entry.SetSerializedValue(text);
-            if (SaveOnConfigSet) Save();
+            else if (SaveOnConfigSet) Save();
             return entry;
         }
 
