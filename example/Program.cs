@@ -140,37 +140,47 @@ public sealed class Host : IDisposable
         foreach (Drawing d in GUI.drawn)
         {
             string colour = " #" + ColorUtility.ToHtmlStringRGBA(d.Color);
-            if (d.Text != null)
+            switch (Kind(d))
             {
-                if (d.Color.r > 0f) Console.WriteLine("  text  " + d.Text);
-            }
-            else if (d.Texture.width > 1)
-            {
-                Console.WriteLine("  ring  at " + At(d.Rect.x + d.Rect.width / 2f, d.Rect.y + d.Rect.height / 2f) + " radius " + (d.Rect.width / 2f).ToString("F1") + colour);
-            }
-            else if (d.Rect.height > 12f)
-            {
-                Console.WriteLine("  box   at " + At(d.Rect.x, d.Rect.y) + " size " + d.Rect.width.ToString("F0") + "x" + d.Rect.height.ToString("F0") + colour);
-            }
-            else
-            {
-                float middle = d.Rect.y + d.Rect.height / 2f;
-                Vector3 a = d.Matrix.MultiplyPoint(new Vector3(d.Rect.x, middle, 0f));
-                Vector3 b = d.Matrix.MultiplyPoint(new Vector3(d.Rect.x + d.Rect.width, middle, 0f));
-                Console.WriteLine("  line  " + At(a.x, a.y) + " -> " + At(b.x, b.y) + " width " + d.Rect.height.ToString("F1") + colour);
+                case "text":
+                    Console.WriteLine("  text  " + d.Text);
+                    break;
+                case "ring":
+                    Console.WriteLine("  ring  at " + At(d.Rect.x + d.Rect.width / 2f, d.Rect.y + d.Rect.height / 2f) + " radius " + (d.Rect.width / 2f).ToString("F1") + colour);
+                    break;
+                case "box":
+                    Console.WriteLine("  box   at " + At(d.Rect.x, d.Rect.y) + " size " + d.Rect.width.ToString("F0") + "x" + d.Rect.height.ToString("F0") + colour);
+                    break;
+                case "line":
+                    float middle = d.Rect.y + d.Rect.height / 2f;
+                    Vector3 a = d.Matrix.MultiplyPoint(new Vector3(d.Rect.x, middle, 0f));
+                    Vector3 b = d.Matrix.MultiplyPoint(new Vector3(d.Rect.x + d.Rect.width, middle, 0f));
+                    Console.WriteLine("  line  " + At(a.x, a.y) + " -> " + At(b.x, b.y) + " width " + d.Rect.height.ToString("F1") + colour);
+                    break;
             }
         }
         GameObject preview = Preview;
         if (preview != null)
         {
-            var block = new MaterialPropertyBlock();
-            preview.transform.Find("VineOrigin/Stalk").GetComponent<Renderer>().GetPropertyBlock(block);
             Console.WriteLine("  preview at " + preview.transform.position + " up " + preview.transform.up
                 + " length " + preview.GetComponent<MagicBeanVine>().vineOriginTransform.localScale.y.ToString("F2")
-                + " #" + ColorUtility.ToHtmlStringRGBA(block.GetColor("_Color"))
+                + " #" + ColorUtility.ToHtmlStringRGBA(StalkColour(preview))
                 + " colliders " + preview.GetComponentsInChildren<Collider>().Length
                 + " children " + string.Join(",", Enumerable.Range(0, preview.transform.childCount).Select(i => preview.transform.GetChild(i).name)));
         }
+    }
+
+    /// <summary>What a recorded draw is on the HUD: "text", "ring", "box" or "line"; null for a label's shadow.
+    /// A box is told from a line by its height, since lines are at most 12 px wide.</summary>
+    public static string Kind(Drawing d) =>
+        d.Text != null ? (d.Color.r > 0f ? "text" : null) : d.Texture.width > 1 ? "ring" : d.Rect.height > 12f ? "box" : "line";
+
+    /// <summary>The tint the preview set on its stalk's renderer.</summary>
+    public static Color StalkColour(GameObject preview)
+    {
+        var block = new MaterialPropertyBlock();
+        preview.transform.Find("VineOrigin/Stalk").GetComponent<Renderer>().GetPropertyBlock(block);
+        return block.GetColor("_Color");
     }
 
     /// <summary>Destroys the whole scene, the plug-in first.</summary>

@@ -46,8 +46,8 @@ public abstract class HostTest : IDisposable
         Host.Items.EquipSlot(Optionable<byte>.Some(0));
     }
 
-    protected static int Lines => GUI.drawn.Count(d => d.Texture != null && d.Texture.width == 1 && d.Rect.height <= 12f);
-    protected static int Rings => GUI.drawn.Count(d => d.Texture != null && d.Texture.width > 1);
-    protected static string[] Texts => GUI.drawn.Where(d => d.Text != null && d.Color.r > 0f).Select(d => d.Text).ToArray();
+    protected static int Lines => GUI.drawn.Count(d => Host.Kind(d) == "line");
+    protected static int Rings => GUI.drawn.Count(d => Host.Kind(d) == "ring");
+    protected static string[] Texts => GUI.drawn.Where(d => Host.Kind(d) == "text").Select(d => d.Text).ToArray();
     protected static string Hex(Color c) => ColorUtility.ToHtmlStringRGBA(c);
 }

@@ -93,22 +93,15 @@ public class JobTests : HostTest
         Assert.Equal(1f, Host.Prefab.vineOriginTransform.localScale.y);
         Assert.Equal(Ctrl.Direction.x, preview.transform.up.x, 4);
 
-        Color first = StalkColour(preview);
+        Color first = Host.StalkColour(preview);
         Host.Run("set Visual PreviewAlpha 0.1");
-        Color second = StalkColour(preview);
+        Color second = Host.StalkColour(preview);
         Assert.Equal(0.85f, first.a);
         Assert.Equal(0.2f, second.a);
         Assert.NotEqual(first.g, second.g);
 
         Host.Run("key Mouse1");
         Assert.Null(Host.Preview);
-    }
-
-    static Color StalkColour(GameObject preview)
-    {
-        var block = new MaterialPropertyBlock();
-        preview.transform.Find("VineOrigin/Stalk").GetComponent<Renderer>().GetPropertyBlock(block);
-        return block.GetColor("_BaseColor");
     }
 
     [Fact]
