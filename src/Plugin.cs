@@ -136,7 +136,7 @@ namespace MagicBeanDirectedGrowth
                 "Debug", "LogSpawn", false,
                 new ConfigDescription(L10n.T("生成藤蔓时在日志中输出信息。", "Log information when a vine is spawned.")));
 
-            _harmony = new Harmony("MagicBeanDirectedGrowth");
+            _harmony = new Harmony(PluginGuid);
             // PatchAll applies every Harmony patch class declared in this assembly.
             _harmony.PatchAll(Assembly.GetExecutingAssembly());
 
