@@ -8,7 +8,6 @@
  * through Cancel, and HintOverlay reads the public properties on every GUI pass.
  */
 using System;
-using Photon.Pun;
 using UnityEngine;
 using Zorro.Core;
 

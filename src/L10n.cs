@@ -3,7 +3,6 @@
  * strings on demand. Plugin calls Init once with the config value, T is called wherever text is
  * shown, and Toggle flips the field at runtime without saving it.
  */
-using System;
 using UnityEngine;
 
 namespace MagicBeanDirectedGrowth

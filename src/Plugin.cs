@@ -6,7 +6,6 @@
  * tolerant hex colour parsing and null-guarded logging, and OnDestroy removes the patches and the
  * host object.
  */
-using System;
 using System.Reflection;
 using BepInEx;
 using BepInEx.Configuration;

@@ -1,11 +1,6 @@
 /*
  * Holds the add-on's fixed identifier, display name and version as constants.
  */
-using BepInEx;
-using BepInEx.Configuration;
-using HarmonyLib;
-using UnityEngine;
-
 namespace MagicBeanDirectedGrowth;
 
 internal static class PluginInfo

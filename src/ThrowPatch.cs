@@ -6,7 +6,6 @@
  */
 using System;
 using HarmonyLib;
-using UnityEngine;
 
 namespace MagicBeanDirectedGrowth;
 
